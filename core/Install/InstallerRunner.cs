@@ -31,7 +31,8 @@ public sealed class InstallerRunner
 
     private static async Task<int> RunAsync(ProcessStartInfo start)
     {
-        start.UseShellExecute = false;
+        // Through the shell, so an installer that asks for elevation gets its prompt.
+        start.UseShellExecute = true;
         using var process = Process.Start(start) ?? throw new InvalidOperationException(start.FileName);
         await process.WaitForExitAsync().ConfigureAwait(false);
         return process.ExitCode;
