@@ -18,9 +18,13 @@ public sealed partial class DownloadsViewModel : ObservableObject
         _installs = installs;
         localization.LanguageChanged += (_, _) =>
         {
-            // Raised by hand because the message is a computed getter over Strings, so bindings
-            // would otherwise keep the old language's text.
+            // Raised by hand because the message and the jobs' texts are computed getters over
+            // Strings, so bindings would otherwise keep the old language's text.
             OnPropertyChanged(nameof(EmptyStateMessage));
+            foreach (var job in Jobs)
+            {
+                job.RefreshTexts();
+            }
         };
         Jobs.CollectionChanged += OnJobsChanged;
         // Sets HasJobs for jobs already present; CollectionChanged only fires on later changes.
