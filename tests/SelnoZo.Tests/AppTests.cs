@@ -182,6 +182,22 @@ public class AppTests
     }
 
     [Fact]
+    public async Task Hub_update_banner_shows_a_staged_update_ready_for_restart()
+    {
+        var installer = Encoding.UTF8.GetBytes("setup");
+        _server.Files["/hub/setup.cmd"] = installer;
+        _server.Files["/hub/update.json"] = TestServer.Json(TestServer.Release("1.1.0", installer, url: "setup.cmd"));
+        var http = new HttpClient(_server);
+        var service = new HubUpdateService(http, new Downloader(http), _options, _paths, "1.0", NullLogger<HubUpdateService>.Instance);
+        await service.CheckNowAsync();
+
+        // Built once staged: the banner's change notifications go through WPF's dispatcher.
+        var banner = new HubUpdateViewModel(service, new LocalizationService(_options));
+        Assert.True(banner is { IsReady: true, CanRestart: true, IsChecking: false });
+        Assert.Equal(Strings.HubUpdate_Available("1.1.0"), banner.StatusText);
+    }
+
+    [Fact]
     public void Update_notifier_counts_and_lists_pending_products_after_each_scan()
     {
         var notifier = new UpdateNotifier(new LocalizationService(_options));
