@@ -3,7 +3,7 @@ namespace SelnoZo.Core;
 /// <summary>Valeurs persistées du thème : System, Light ou Dark, sans égard à la casse.</summary>
 public static class ThemePreferences
 {
-    public static readonly string[] Values = ["System", "Light", "Dark"];
+    private static readonly string[] Values = ["System", "Light", "Dark"];
 
     public static bool IsKnown(string? theme) => Values.Any(v => Matches(theme, v));
 

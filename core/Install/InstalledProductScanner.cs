@@ -19,7 +19,7 @@ public sealed record RegistryEntry(bool Machine, string Key)
 }
 
 /// <summary>Une autre inscription du même produit, décrite pour qu'on la reconnaisse.</summary>
-public sealed record DuplicateInstall(RegistryEntry Entry, string Version, string Description);
+public sealed record DuplicateInstall(RegistryEntry Entry, string Description);
 
 /// <summary>
 /// Un produit installé : sa version, son dossier, son inscription et sa commande de
@@ -102,7 +102,7 @@ public sealed class InstalledProductScanner
             main.Uninstall,
             executable,
             executable is null || !File.Exists(executable),
-            found.Skip(1).Select(d => new DuplicateInstall(d.Entry, d.Version,
+            found.Skip(1).Select(d => new DuplicateInstall(d.Entry,
                 $"{ProductVersion.Shorten(d.Version)} — {(d.Folder.Length > 0 ? d.Folder : d.Entry.ToString())}")).ToList());
     }
 }
