@@ -3,6 +3,9 @@ namespace SelnoZo.Core.Versioning;
 /// <summary>Numéros de version des produits et du Hub ("1.2.0.0"), comparés partie par partie.</summary>
 public static class ProductVersion
 {
+    /// <summary>L'ordre de <see cref="Compare"/>, pour trier ou chercher la plus récente.</summary>
+    public static readonly IComparer<string> Order = Comparer<string>.Create(Compare);
+
     /// <summary>Forme affichée : les zéros finaux tombent, en gardant au moins majeur.mineur.</summary>
     public static string Shorten(string version)
     {

@@ -64,7 +64,7 @@ public sealed partial class ProductDetailViewModel : ObservableObject
         var installed = product.Installed;
         var free = FreeSpace();
         History = (product.Entry.Manifest?.Releases ?? [])
-            .OrderByDescending(r => r.Version, Comparer<string>.Create(ProductVersion.Compare))
+            .OrderByDescending(r => r.Version, ProductVersion.Order)
             .Select(r =>
             {
                 var isInstalled = installed is not null && ProductVersion.Compare(r.Version, installed.Version) == 0;

@@ -17,8 +17,6 @@ namespace SelnoZo.App.ViewModels;
 /// </summary>
 public sealed partial class ProductItemViewModel : ObservableObject
 {
-    private static readonly Comparer<string> VersionOrder = Comparer<string>.Create(ProductVersion.Compare);
-
     private readonly InstallManager _installs;
     private readonly IGameLauncher _launcher;
     private readonly IConfirmationService _confirmations;
@@ -39,7 +37,7 @@ public sealed partial class ProductItemViewModel : ObservableObject
         _showDetails = showDetails;
         // The beta channel sees beta releases too; the stable one only stable releases.
         var beta = string.Equals(channel, "beta", StringComparison.OrdinalIgnoreCase);
-        LatestRelease = entry.Manifest?.Releases.Where(r => beta || !r.IsBeta).MaxBy(r => r.Version, VersionOrder);
+        LatestRelease = entry.Manifest?.Releases.Where(r => beta || !r.IsBeta).MaxBy(r => r.Version, ProductVersion.Order);
         UpdateRunning();
     }
 
