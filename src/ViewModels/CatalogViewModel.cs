@@ -44,6 +44,7 @@ public sealed partial class CatalogViewModel : ObservableObject
 
 	private bool _loadedOnce;
 	private bool _applying;
+	private Exception? _loadError;
 
 	public CatalogViewModel(
 		ICatalogService catalog,
@@ -77,8 +78,9 @@ public sealed partial class CatalogViewModel : ObservableObject
 			foreach (var product in _all)
 				product.RefreshTexts();
 
-			// Le message d'erreur a lui aussi été produit dans l'ancienne langue, et rechargé indépendamment.
-			OnPropertyChanged(nameof(ErrorMessage));
+			// Le message d'erreur a lui aussi été produit dans l'ancienne langue : il est reformulé dans la nouvelle.
+			if (_loadError is not null)
+				ErrorMessage = ErrorText(_loadError);
 		};
 
 		// Les jeux et programmes déjà installés, qui forment une partie intégrante de la bibliothèque locale,
@@ -140,6 +142,7 @@ public sealed partial class CatalogViewModel : ObservableObject
 
 		IsLoading = true;
 		ErrorMessage = null;
+		_loadError = null;
 
 		IconUrlConverter.Clear();
 
@@ -178,16 +181,19 @@ public sealed partial class CatalogViewModel : ObservableObject
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Lecture du catalogue impossible");
-			// A network failure gets a fixed message; any other exception shows its own message.
-			ErrorMessage = ex is HttpRequestException
-				? Strings.Catalog_Error_Unreachable
-				: Strings.Catalog_Error_Unreadable(ex.Message);
+			_loadError = ex;
+			ErrorMessage = ErrorText(ex);
 		}
 		finally
 		{
 			IsLoading = false;
 		}
 	}
+
+	// A network failure gets a fixed message; any other exception shows its own message.
+	private static string ErrorText(Exception ex) => ex is HttpRequestException
+		? Strings.Catalog_Error_Unreachable
+		: Strings.Catalog_Error_Unreadable(ex.Message);
 
 	/// <summary>
 	/// Recense ce qui est déjà installé sur l'ordinateur pour compléter l'affichage laissé par la lecture du
