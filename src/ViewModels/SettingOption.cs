@@ -19,7 +19,7 @@ public abstract class SettingOption : ObservableObject
 
     private string? _literal;
 
-    protected SettingOption(string key, string literal, string value)
+    protected SettingOption(string? key, string? literal, string value)
     {
         _literal = literal;
         _key = key;
