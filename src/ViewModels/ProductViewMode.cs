@@ -8,8 +8,8 @@ namespace SelnoZo.App.ViewModels;
 
 /// <summary>
 /// Aspect de la grille produits propre à une page, persisté individuellement
-/// (<c>View:Game</c>, <c>View:Search</c>…), de sorte qu'un seul
-/// <see cref="ProductsViewModel"/> par page suffit, quel que soit l'aspect choisi.
+/// (<c>LibraryListView</c>, <c>ApplicationsListView</c>), de sorte qu'un seul
+/// <see cref="CatalogViewModel"/> suffit à toutes les pages, quel que soit l'aspect choisi.
 /// </summary>
 public sealed partial class ProductViewMode : ObservableObject
 {
