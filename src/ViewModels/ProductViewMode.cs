@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
@@ -50,7 +49,7 @@ public sealed partial class ProductViewMode : ObservableObject
     {
         try
         {
-            await _settings.SetAsync(_settingKey, (JsonNode)value);
+            await _settings.SetAsync(_settingKey, value);
         }
         catch (Exception exception)
         {
